@@ -1,0 +1,9 @@
+namespace g
+{
+    public enum BodyType
+    {
+        String,
+        Byte,
+        FilePath
+    }
+}

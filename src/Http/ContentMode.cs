@@ -1,0 +1,8 @@
+namespace h
+{
+    public enum ContentMode
+    {
+        String,
+        Byte
+    }
+}

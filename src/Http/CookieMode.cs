@@ -1,0 +1,8 @@
+namespace i
+{
+    public enum CookieMode
+    {
+        String,
+        CookieCollection
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using App.Http;
+using f;
+using Xunit;
+
+namespace App.Tests
+{
+    public class HttpRequesterTests
+    {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        // Serves one answer on 127.0.0.1 and returns what HttpRequester made of it.
+        private static string Fetch(int status, string contentType, byte[] body)
+        {
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                Task serve = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = contentType;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                });
+                var options = new RequestOptions();
+                options.ea(url);
+                string text = new HttpRequester().SendRequest(options).gz();
+                serve.Wait(5000);
+                return text;
+            }
+        }
+
+        [Fact]
+        public void PageTextComesBackInTheResponseCharset()
+        {
+            byte[] body = Encoding.GetEncoding("iso-8859-1").GetBytes("café");
+
+            Assert.Equal("café", Fetch(200, "text/plain; charset=iso-8859-1", body));
+        }
+
+        [Fact]
+        public void ErrorStatusGivesTheErrorPageText()
+        {
+            Assert.Equal("not here", Fetch(404, "text/plain", Encoding.UTF8.GetBytes("not here")));
+        }
+
+        [Fact]
+        public void AddressThatIsNotOneGivesTheExceptionMessage()
+        {
+            var options = new RequestOptions();
+            options.ea("not an address");
+            string expected = Record.Exception(() => WebRequest.Create("not an address")).Message;
+
+            Assert.Equal(expected, new HttpRequester().SendRequest(options).gz());
+        }
+
+        [Fact]
+        public void NoServerGivesEmptyText()
+        {
+            var options = new RequestOptions();
+            options.ea("http://127.0.0.1:" + FreePort() + "/");
+
+            Assert.Equal(string.Empty, new HttpRequester().SendRequest(options).gz());
+        }
+    }
+}
