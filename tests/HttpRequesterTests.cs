@@ -20,6 +20,13 @@ namespace App.Tests
             return port;
         }
 
+        private static string TextAt(string url)
+        {
+            var options = new RequestOptions();
+            options.ea(url);
+            return new HttpRequester().SendRequest(options).gz();
+        }
+
         // Serves one answer on 127.0.0.1 and returns what HttpRequester made of it.
         private static string Fetch(int status, string contentType, byte[] body)
         {
@@ -36,9 +43,7 @@ namespace App.Tests
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 });
-                var options = new RequestOptions();
-                options.ea(url);
-                string text = new HttpRequester().SendRequest(options).gz();
+                string text = TextAt(url);
                 serve.Wait(5000);
                 return text;
             }
@@ -61,20 +66,15 @@ namespace App.Tests
         [Fact]
         public void AddressThatIsNotOneGivesTheExceptionMessage()
         {
-            var options = new RequestOptions();
-            options.ea("not an address");
             string expected = Record.Exception(() => WebRequest.Create("not an address")).Message;
 
-            Assert.Equal(expected, new HttpRequester().SendRequest(options).gz());
+            Assert.Equal(expected, TextAt("not an address"));
         }
 
         [Fact]
         public void NoServerGivesEmptyText()
         {
-            var options = new RequestOptions();
-            options.ea("http://127.0.0.1:" + FreePort() + "/");
-
-            Assert.Equal(string.Empty, new HttpRequester().SendRequest(options).gz());
+            Assert.Equal(string.Empty, TextAt("http://127.0.0.1:" + FreePort() + "/"));
         }
     }
 }
