@@ -72,9 +72,13 @@ namespace App.Tests
         }
 
         [Fact]
-        public void NoServerGivesEmptyText()
+        public void NoServerGivesTheExceptionMessage()
         {
-            Assert.Equal(string.Empty, TextAt("http://127.0.0.1:" + FreePort() + "/"));
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            string expected = Record.Exception(() => WebRequest.Create(url).GetResponse()).Message;
+
+            Assert.NotEmpty(expected);
+            Assert.Equal(expected, TextAt(url));
         }
     }
 }

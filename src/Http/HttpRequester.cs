@@ -54,6 +54,10 @@ namespace App.Http
                 {
                     ReadResponse(options, result);
                 }
+
+                // No response (timeout, no server): give the exception's message
+                if (response == null)
+                    result.ha(exception.Message);
             }
             catch (Exception exception)
             {
@@ -304,7 +308,8 @@ namespace App.Http
                 if (_g != null)
                 {
                     request.ContentLength = (long)_g.Length;
-                    request.GetRequestStream().Write(_g, 0, _g.Length);
+                    using (Stream stream = request.GetRequestStream())
+                        stream.Write(_g, 0, _g.Length);
                 }
             }
         }

@@ -110,6 +110,9 @@ namespace App.Updater
                 // If cancel button status is true, then clean down and exit
                 if (cancelRequested == true)
                 {
+                    // Clean down once: later progress events only update the window
+                    cancelRequested = false;
+
                     if (webClient.IsBusy == true)
                     {
                         // If busy, cancel
@@ -129,6 +132,7 @@ namespace App.Updater
 
                     // Assume client still works okay, so run the app
                     StartClient();
+                    return;
                 }
 
                 // Update file download name
@@ -150,8 +154,11 @@ namespace App.Updater
             // Get total files update size
             totalBytes = GetTotalFileSize(serverUrl + Strings.jg(292));
             if (totalBytes == 0)
+            {
                 // Can't connect to the server. Quit updater.
                 StartClient();
+                return;
+            }
 
             // Initialise variables
             fileIndex = 0;
@@ -163,6 +170,8 @@ namespace App.Updater
             // Start download process from intial file and sub to next file.
             if (fileNames != null)
                 DownloadFile(0);
+            else
+                StartClient();
         }
 
         // Get total file size
@@ -415,6 +424,9 @@ namespace App.Updater
             if (e.Error != null)
             {
                 ShowMessage(e.Error.Message);
+                // A cancel has started the client already
+                if (!e.Cancelled)
+                    StartClient();
             }
             else
             {
