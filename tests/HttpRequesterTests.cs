@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using App.Http;
-using f;
 using Xunit;
 
 namespace App.Tests

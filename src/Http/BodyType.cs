@@ -1,4 +1,4 @@
-namespace g
+namespace App.Http
 {
     public enum BodyType
     {

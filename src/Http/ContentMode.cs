@@ -1,4 +1,4 @@
-namespace h
+namespace App.Http
 {
     public enum ContentMode
     {

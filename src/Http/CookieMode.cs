@@ -1,4 +1,4 @@
-namespace i
+namespace App.Http
 {
     public enum CookieMode
     {

@@ -5,11 +5,6 @@ using System.Net.Cache;
 using System.Net.Security;
 using System.Text;
 using System.Text.RegularExpressions;
-using e;
-using f;
-using g;
-using h;
-using i;
 using l;
 
 namespace App.Http

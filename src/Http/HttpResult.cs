@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace e
+namespace App.Http
 {
     public class HttpResult
     {

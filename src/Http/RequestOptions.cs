@@ -2,11 +2,8 @@ using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using g;
-using h;
-using i;
 
-namespace f
+namespace App.Http
 {
     public class RequestOptions
     {

@@ -7,8 +7,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using App.ErrorHandling;
 using App.Http;
-using e;
-using f;
 using l;
 
 namespace App.Updater
