@@ -22,8 +22,8 @@ namespace App.Tests
         private static string TextAt(string url)
         {
             var options = new RequestOptions();
-            options.ea(url);
-            return new HttpRequester().SendRequest(options).gz();
+            options.SetUrl(url);
+            return new HttpRequester().SendRequest(options).GetText();
         }
 
         // Serves one answer on 127.0.0.1 and returns what HttpRequester made of it.

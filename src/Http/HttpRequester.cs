@@ -27,10 +27,10 @@ namespace App.Http
             catch (Exception exception)
             {
                 HttpResult ex = new HttpResult();
-                ex.gw(string.Empty);
-                ex.he(null);
-                ex.ha(exception.Message);
-                ex.hg(Strings.jg(1088) + exception.Message);
+                ex.SetCookie(string.Empty);
+                ex.SetHeaders(null);
+                ex.SetText(exception.Message);
+                ex.SetStatusDescription(Strings.jg(1088) + exception.Message);
                 return ex;
             }
 
@@ -52,15 +52,15 @@ namespace App.Http
 
                 // No response (timeout, no server): give the exception's message
                 if (response == null)
-                    result.ha(exception.Message);
+                    result.SetText(exception.Message);
             }
             catch (Exception exception)
             {
-                result.ha(exception.Message);
+                result.SetText(exception.Message);
             }
 
-            if (options.fi())
-                result.ha(result.gz().ToLower());
+            if (options.GetLowerCase())
+                result.SetText(result.GetText().ToLower());
 
             return result;
         }
@@ -70,32 +70,32 @@ namespace App.Http
             if (response == null)
                 return;
 
-            result.hi(response.StatusCode);
-            result.hg(response.StatusDescription);
-            result.he(response.Headers);
+            result.SetStatusCode(response.StatusCode);
+            result.SetStatusDescription(response.StatusDescription);
+            result.SetHeaders(response.Headers);
 
             if (response.Cookies != null)
-                result.gy(response.Cookies);
+                result.SetCookies(response.Cookies);
 
             if (response.Headers[Strings.jg(1108)] != null)
-                result.gw(response.Headers[Strings.jg(1108)]);
+                result.SetCookie(response.Headers[Strings.jg(1108)]);
 
             var bytes = GetResponseBytes();
             if ((bytes != null) && (bytes.Length > 0))
             {
                 DetectEncoding(options, result, bytes);
-                result.ha(responseEncoding.GetString(bytes));
+                result.SetText(responseEncoding.GetString(bytes));
             }
             else
             {
-                result.ha(string.Empty);
+                result.SetText(string.Empty);
             }
         }
 
         private void DetectEncoding(RequestOptions options, HttpResult result, byte[] bytes)
         {
-            if (options.fu() == ContentMode.Byte)
-                result.hc(bytes);
+            if (options.GetContentMode() == ContentMode.Byte)
+                result.SetBytes(bytes);
 
             if ((this.responseEncoding != null))
                 return;
@@ -188,74 +188,74 @@ namespace App.Http
         {
             CreateRequest(options);
 
-            if ((options.fw() != null) && (options.fw().Count > 0))
+            if ((options.GetHeaders() != null) && (options.GetHeaders().Count > 0))
             {
                 string url = string.Empty;
-                var header = options.fw().AllKeys;
+                var header = options.GetHeaders().AllKeys;
 
                 for (int index = 0; index < header.Length; index++)
                 {
                     url = header[index];
-                    this.request.Headers.Add(url, options.fw()[url]);
+                    this.request.Headers.Add(url, options.GetHeaders()[url]);
                 }
             }
 
             ApplyProxy(options);
-            if (options.fy() != null)
-                request.ProtocolVersion = options.fy();
+            if (options.GetProtocolVersion() != null)
+                request.ProtocolVersion = options.GetProtocolVersion();
 
-            request.ServicePoint.Expect100Continue = options.ga();
-            request.Method = options.eb();
-            request.Timeout = options.ed();
-            request.KeepAlive = options.eh();
-            request.ReadWriteTimeout = options.ef();
+            request.ServicePoint.Expect100Continue = options.GetExpect100Continue();
+            request.Method = options.GetMethod();
+            request.Timeout = options.GetTimeout();
+            request.KeepAlive = options.GetKeepAlive();
+            request.ReadWriteTimeout = options.GetReadWriteTimeout();
 
-            if (options.gm() != null)
-                request.IfModifiedSince = Convert.ToDateTime(options.gm());
+            if (options.GetIfModifiedSince() != null)
+                request.IfModifiedSince = Convert.ToDateTime(options.GetIfModifiedSince());
 
-            request.Accept = options.ej();
-            request.ContentType = options.el();
-            request.UserAgent = options.en();
-            responseEncoding = options.ep();
-            request.Credentials = options.gi();
+            request.Accept = options.GetAccept();
+            request.ContentType = options.GetContentType();
+            request.UserAgent = options.GetUserAgent();
+            responseEncoding = options.GetResponseEncoding();
+            request.Credentials = options.GetCredentials();
 
             ApplyCookies(options);
 
-            request.Referer = options.fe();
-            request.AllowAutoRedirect = options.fk();
-            if (options.gk() > 0)
+            request.Referer = options.GetReferer();
+            request.AllowAutoRedirect = options.GetAllowAutoRedirect();
+            if (options.GetMaximumRedirections() > 0)
             {
-                request.MaximumAutomaticRedirections = options.gk();
+                request.MaximumAutomaticRedirections = options.GetMaximumRedirections();
             }
 
             WriteRequestBody(options);
 
-            if (options.fm() > 0)
-                request.ServicePoint.ConnectionLimit = options.fm();
+            if (options.GetConnectionLimit() > 0)
+                request.ServicePoint.ConnectionLimit = options.GetConnectionLimit();
         }
 
         private void CreateRequest(RequestOptions options)
         {
-            if (!string.IsNullOrEmpty(options.fg()))
+            if (!string.IsNullOrEmpty(options.GetCertificatePath()))
             {
                 ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
-                request = (HttpWebRequest)WebRequest.Create(options.dz());
+                request = (HttpWebRequest)WebRequest.Create(options.GetUrl());
                 AddClientCertificates(options);
                 //Adding client certificate to the request:
-                request.ClientCertificates.Add(new System.Security.Cryptography.X509Certificates.X509Certificate(options.fg()));
+                request.ClientCertificates.Add(new System.Security.Cryptography.X509Certificates.X509Certificate(options.GetCertificatePath()));
             }
             else
             {
-                request = (HttpWebRequest)WebRequest.Create(options.dz());
+                request = (HttpWebRequest)WebRequest.Create(options.GetUrl());
                 AddClientCertificates(options);
             }
         }
 
         private void AddClientCertificates(RequestOptions options)
         {
-            if ((options.gc() != null) && (options.gc().Count > 0))
+            if ((options.GetCertificates() != null) && (options.GetCertificates().Count > 0))
             {
-                foreach (var item in options.gc())
+                foreach (var item in options.GetCertificates())
                 {
                     request.ClientCertificates.Add(item);
                 }
@@ -264,14 +264,14 @@ namespace App.Http
 
         private void ApplyCookies(RequestOptions options)
         {
-            if (!string.IsNullOrEmpty(options.fc()))
-                request.Headers[HttpRequestHeader.Cookie] = options.fc();
+            if (!string.IsNullOrEmpty(options.GetCookie()))
+                request.Headers[HttpRequestHeader.Cookie] = options.GetCookie();
 
-            if (options.gg() == CookieMode.CookieCollection)
+            if (options.GetCookieMode() == CookieMode.CookieCollection)
             {
                 request.CookieContainer = new CookieContainer();
-                if ((options.fa() != null) && (options.fa().Count > 0))
-                    request.CookieContainer.Add(options.fa());
+                if ((options.GetCookies() != null) && (options.GetCookies().Count > 0))
+                    request.CookieContainer.Add(options.GetCookies());
             }
         }
 
@@ -279,25 +279,25 @@ namespace App.Http
         {
             if (request.Method.Trim().ToLower().Contains(Strings.jg(1258)))
             {
-                if (options.ge() != null)
+                if (options.GetPostEncoding() != null)
                 {
-                    this.postEncoding = options.ge();
+                    this.postEncoding = options.GetPostEncoding();
                 }
 
                 byte[] _g = null;
-                if ((options.er() == BodyType.Byte) && (options.ev() != null) && (options.ev().Length > 0))
+                if ((options.GetBodyType() == BodyType.Byte) && (options.GetBodyBytes() != null) && (options.GetBodyBytes().Length > 0))
                 {
-                    _g = options.ev();
+                    _g = options.GetBodyBytes();
                 }
-                else if ((options.er() == BodyType.FilePath) && !string.IsNullOrEmpty(options.et()))
+                else if ((options.GetBodyType() == BodyType.FilePath) && !string.IsNullOrEmpty(options.GetBody()))
                 {
-                    StreamReader reader = new StreamReader(options.et(), this.postEncoding);
+                    StreamReader reader = new StreamReader(options.GetBody(), this.postEncoding);
                     _g = postEncoding.GetBytes(reader.ReadToEnd());
                     reader.Close();
                 }
-                else if (!string.IsNullOrEmpty(options.et()))
+                else if (!string.IsNullOrEmpty(options.GetBody()))
                 {
-                    _g = postEncoding.GetBytes(options.et());
+                    _g = postEncoding.GetBytes(options.GetBody());
                 }
 
                 if (_g != null)
@@ -312,24 +312,24 @@ namespace App.Http
         private void ApplyProxy(RequestOptions options)
         {
             bool flag = false;
-            if (!string.IsNullOrEmpty(options.fs()))
+            if (!string.IsNullOrEmpty(options.GetProxyAddress()))
             {
-                flag = options.fs().ToLower().Contains(Strings.jg(1270));
+                flag = options.GetProxyAddress().ToLower().Contains(Strings.jg(1270));
             }
 
-            if ((!string.IsNullOrEmpty(options.fs())) && (!flag))
+            if ((!string.IsNullOrEmpty(options.GetProxyAddress())) && (!flag))
             {
-                if (options.fs().Contains(Strings.jg(1288)))
+                if (options.GetProxyAddress().Contains(Strings.jg(1288)))
                 {
-                    var parts = options.fs().Split(':');
+                    var parts = options.GetProxyAddress().Split(':');
                     var proxy = new WebProxy(parts[0].Trim(), Convert.ToInt32(parts[1].Trim()));
-                    proxy.Credentials = new System.Net.NetworkCredential(options.fo(), options.fq());
+                    proxy.Credentials = new System.Net.NetworkCredential(options.GetProxyUser(), options.GetProxyPassword());
                     request.Proxy = proxy;
                 }
                 else
                 {
-                    var proxy = new WebProxy(options.fs(), false);
-                    proxy.Credentials = new System.Net.NetworkCredential(options.fo(), options.fq());
+                    var proxy = new WebProxy(options.GetProxyAddress(), false);
+                    proxy.Credentials = new System.Net.NetworkCredential(options.GetProxyUser(), options.GetProxyPassword());
                     request.Proxy = proxy;
                 }
             }
@@ -338,7 +338,7 @@ namespace App.Http
                 if (flag)
                     return;
 
-                request.Proxy = options.ey();
+                request.Proxy = options.GetProxy();
             }
         }
 

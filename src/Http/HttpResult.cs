@@ -12,42 +12,42 @@ namespace App.Http
         private string statusDescription;
         private HttpStatusCode statusCode;
 
-        public void gw(string value)
+        public void SetCookie(string value)
         {
             cookie = value;
         }
 
-        public void gy(CookieCollection value)
+        public void SetCookies(CookieCollection value)
         {
             cookies = value;
         }
 
-        public string gz()
+        public string GetText()
         {
             return text;
         }
 
-        public void ha(string value)
+        public void SetText(string value)
         {
             text = value;
         }
 
-        public void hc(byte[] value)
+        public void SetBytes(byte[] value)
         {
             bytes = value;
         }
 
-        public void he(WebHeaderCollection value)
+        public void SetHeaders(WebHeaderCollection value)
         {
             headers = value;
         }
 
-        public void hg(string value)
+        public void SetStatusDescription(string value)
         {
             statusDescription = value;
         }
 
-        public void hi(HttpStatusCode value)
+        public void SetStatusCode(HttpStatusCode value)
         {
             statusCode = value;
         }

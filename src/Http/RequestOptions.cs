@@ -41,172 +41,172 @@ namespace App.Http
         private int maximumRedirections = 0;
         private string ifModifiedSince = null;
 
-        public string dz()
+        public string GetUrl()
         {
             return url;
         }
 
-        public void ea(string value)
+        public void SetUrl(string value)
         {
             url = value;
         }
 
-        public string eb()
+        public string GetMethod()
         {
             return method;
         }
 
-        public int ed()
+        public int GetTimeout()
         {
             return timeout;
         }
 
-        public int ef()
+        public int GetReadWriteTimeout()
         {
             return readWriteTimeout;
         }
 
-        public bool eh()
+        public bool GetKeepAlive()
         {
             return keepAlive;
         }
 
-        public string ej()
+        public string GetAccept()
         {
             return accept;
         }
 
-        public string el()
+        public string GetContentType()
         {
             return contentType;
         }
 
-        public string en()
+        public string GetUserAgent()
         {
             return userAgent;
         }
 
-        public Encoding ep()
+        public Encoding GetResponseEncoding()
         {
             return responseEncoding;
         }
 
-        public BodyType er()
+        public BodyType GetBodyType()
         {
             return bodyType;
         }
 
-        public string et()
+        public string GetBody()
         {
             return body;
         }
 
-        public byte[] ev()
+        public byte[] GetBodyBytes()
         {
             return bodyBytes;
         }
 
-        public IWebProxy ey()
+        public IWebProxy GetProxy()
         {
             return proxy;
         }
 
-        public CookieCollection fa()
+        public CookieCollection GetCookies()
         {
             return cookies;
         }
 
-        public string fc()
+        public string GetCookie()
         {
             return cookie;
         }
 
-        public string fe()
+        public string GetReferer()
         {
             return referer;
         }
 
-        public string fg()
+        public string GetCertificatePath()
         {
             return certificatePath;
         }
 
-        public bool fi()
+        public bool GetLowerCase()
         {
             return lowerCase;
         }
 
-        public bool fk()
+        public bool GetAllowAutoRedirect()
         {
             return allowAutoRedirect;
         }
 
-        public int fm()
+        public int GetConnectionLimit()
         {
             return connectionLimit;
         }
 
-        public string fo()
+        public string GetProxyUser()
         {
             return proxyUser;
         }
 
-        public string fq()
+        public string GetProxyPassword()
         {
             return proxyPassword;
         }
 
-        public string fs()
+        public string GetProxyAddress()
         {
             return proxyAddress;
         }
 
-        public ContentMode fu()
+        public ContentMode GetContentMode()
         {
             return contentMode;
         }
 
-        public WebHeaderCollection fw()
+        public WebHeaderCollection GetHeaders()
         {
             return headers;
         }
 
-        public Version fy()
+        public Version GetProtocolVersion()
         {
             return protocolVersion;
         }
 
-        public bool ga()
+        public bool GetExpect100Continue()
         {
             return expect100Continue;
         }
 
-        public X509CertificateCollection gc()
+        public X509CertificateCollection GetCertificates()
         {
             return certificates;
         }
 
-        public Encoding ge()
+        public Encoding GetPostEncoding()
         {
             return postEncoding;
         }
 
-        public CookieMode gg()
+        public CookieMode GetCookieMode()
         {
             return cookieMode;
         }
 
-        public ICredentials gi()
+        public ICredentials GetCredentials()
         {
             return credentials;
         }
 
-        public int gk()
+        public int GetMaximumRedirections()
         {
             return maximumRedirections;
         }
 
-        public string gm()
+        public string GetIfModifiedSince()
         {
             return ifModifiedSince;
         }

@@ -48,10 +48,10 @@ namespace App.Updater
                 HttpResult result;
 
                 RequestOptions options = new RequestOptions();
-                options.ea(Strings.jg(40));
+                options.SetUrl(Strings.jg(40));
                 result = requester.SendRequest(options);
 
-                if (result.gz() == Strings.jg(98))
+                if (result.GetText() == Strings.jg(98))
                 {
                     serverUrl = Strings.jg(40);
                 }
@@ -60,12 +60,12 @@ namespace App.Updater
                     HttpRequester fallbackRequester = new HttpRequester();
 
                     RequestOptions fallbackOptions = new RequestOptions();
-                    fallbackOptions.ea(Strings.jg(108));
+                    fallbackOptions.SetUrl(Strings.jg(108));
                     result = fallbackRequester.SendRequest(fallbackOptions);
 
-                    if (result.gz().Contains(Strings.jg(192)))
+                    if (result.GetText().Contains(Strings.jg(192)))
                     {
-                        serverUrl = result.gz();
+                        serverUrl = result.GetText();
                     }
                     else
                     {
