@@ -26,12 +26,12 @@ namespace App.Http
             }
             catch (Exception exception)
             {
-                HttpResult ex = new HttpResult();
-                ex.SetCookie(string.Empty);
-                ex.SetHeaders(null);
-                ex.SetText(exception.Message);
-                ex.SetStatusDescription(Strings.jg(1088) + exception.Message);
-                return ex;
+                HttpResult errorResult = new HttpResult();
+                errorResult.SetCookie(string.Empty);
+                errorResult.SetHeaders(null);
+                errorResult.SetText(exception.Message);
+                errorResult.SetStatusDescription(Strings.jg(1088) + exception.Message);
+                return errorResult;
             }
 
             try
@@ -101,18 +101,18 @@ namespace App.Http
                 return;
 
             var match = Regex.Match(Encoding.Default.GetString(bytes), Strings.jg(1132), RegexOptions.IgnoreCase);
-            string str = string.Empty;
+            string charset = string.Empty;
 
             if ((match != null) && (match.Groups.Count > 0))
             {
-                str = match.Groups[1].Value.ToLower().Trim();
+                charset = match.Groups[1].Value.ToLower().Trim();
             }
 
-            if (str.Length > 2)
+            if (charset.Length > 2)
             {
                 try
                 {
-                    this.responseEncoding = Encoding.GetEncoding(str
+                    this.responseEncoding = Encoding.GetEncoding(charset
                         .Replace(Strings.jg(1194), string.Empty)
                         .Replace(Strings.jg(1200), "")
                         .Replace(Strings.jg(1206), "")
@@ -190,13 +190,13 @@ namespace App.Http
 
             if ((options.GetHeaders() != null) && (options.GetHeaders().Count > 0))
             {
-                string url = string.Empty;
-                var header = options.GetHeaders().AllKeys;
+                string name = string.Empty;
+                var names = options.GetHeaders().AllKeys;
 
-                for (int index = 0; index < header.Length; index++)
+                for (int index = 0; index < names.Length; index++)
                 {
-                    url = header[index];
-                    this.request.Headers.Add(url, options.GetHeaders()[url]);
+                    name = names[index];
+                    this.request.Headers.Add(name, options.GetHeaders()[name]);
                 }
             }
 
@@ -284,40 +284,40 @@ namespace App.Http
                     this.postEncoding = options.GetPostEncoding();
                 }
 
-                byte[] _g = null;
+                byte[] body = null;
                 if ((options.GetBodyType() == BodyType.Byte) && (options.GetBodyBytes() != null) && (options.GetBodyBytes().Length > 0))
                 {
-                    _g = options.GetBodyBytes();
+                    body = options.GetBodyBytes();
                 }
                 else if ((options.GetBodyType() == BodyType.FilePath) && !string.IsNullOrEmpty(options.GetBody()))
                 {
                     StreamReader reader = new StreamReader(options.GetBody(), this.postEncoding);
-                    _g = postEncoding.GetBytes(reader.ReadToEnd());
+                    body = postEncoding.GetBytes(reader.ReadToEnd());
                     reader.Close();
                 }
                 else if (!string.IsNullOrEmpty(options.GetBody()))
                 {
-                    _g = postEncoding.GetBytes(options.GetBody());
+                    body = postEncoding.GetBytes(options.GetBody());
                 }
 
-                if (_g != null)
+                if (body != null)
                 {
-                    request.ContentLength = (long)_g.Length;
+                    request.ContentLength = (long)body.Length;
                     using (Stream stream = request.GetRequestStream())
-                        stream.Write(_g, 0, _g.Length);
+                        stream.Write(body, 0, body.Length);
                 }
             }
         }
 
         private void ApplyProxy(RequestOptions options)
         {
-            bool flag = false;
+            bool keepDefaultProxy = false;
             if (!string.IsNullOrEmpty(options.GetProxyAddress()))
             {
-                flag = options.GetProxyAddress().ToLower().Contains(Strings.jg(1270));
+                keepDefaultProxy = options.GetProxyAddress().ToLower().Contains(Strings.jg(1270));
             }
 
-            if ((!string.IsNullOrEmpty(options.GetProxyAddress())) && (!flag))
+            if ((!string.IsNullOrEmpty(options.GetProxyAddress())) && (!keepDefaultProxy))
             {
                 if (options.GetProxyAddress().Contains(Strings.jg(1288)))
                 {
@@ -335,7 +335,7 @@ namespace App.Http
             }
             else
             {
-                if (flag)
+                if (keepDefaultProxy)
                     return;
 
                 request.Proxy = options.GetProxy();

@@ -103,7 +103,7 @@ namespace App.Updater
         private void StartUpdate()
         {
             // Hook up WebClient Events
-            webClient.DownloadProgressChanged += delegate (object wcsender, System.Net.DownloadProgressChangedEventArgs ex)
+            webClient.DownloadProgressChanged += delegate (object wcsender, System.Net.DownloadProgressChangedEventArgs progress)
             {
                 // If cancel button status is true, then clean down and exit
                 if (cancelRequested == true)
@@ -134,16 +134,16 @@ namespace App.Updater
                 }
 
                 // Update file download name
-                fileLabel.Text = string.Format(CultureInfo.InvariantCulture, Strings.jg(1534), currentFile, FormatBytes(ex.BytesReceived), FormatBytes(ex.TotalBytesToReceive));
+                fileLabel.Text = string.Format(CultureInfo.InvariantCulture, Strings.jg(1534), currentFile, FormatBytes(progress.BytesReceived), FormatBytes(progress.TotalBytesToReceive));
                 // Store the total byte in a global variable for next file download
-                currentFileBytes = ex.TotalBytesToReceive;
+                currentFileBytes = progress.TotalBytesToReceive;
 
                 // Update the progress bar for all downloads
                 float tempf;
-                tempf = (float)(downloadedBytes + ex.BytesReceived) / (float)totalBytes;
+                tempf = (float)(downloadedBytes + progress.BytesReceived) / (float)totalBytes;
                 totalProgressBar.Value = System.Convert.ToInt32(tempf * 100);
                 // Update the progress bar for the single download only
-                fileProgressBar.Value = ex.ProgressPercentage;
+                fileProgressBar.Value = progress.ProgressPercentage;
             };
 
             // Hook up WebClient Event to invoke this function after download completes
