@@ -146,9 +146,7 @@ namespace App.Http
 
         private byte[] GetResponseBytes()
         {
-            byte[] b = null;
-
-            var ms = new MemoryStream();
+            MemoryStream ms;
 
             if ((response.ContentEncoding != null) &&
                 (response.ContentEncoding.Equals(Strings.jg(1246), StringComparison.InvariantCultureIgnoreCase)))
@@ -161,7 +159,7 @@ namespace App.Http
                 ms = CopyToMemory(response.GetResponseStream());
             }
 
-            b = ms.ToArray();
+            byte[] b = ms.ToArray();
 
             ms.Close();
 
@@ -302,7 +300,7 @@ namespace App.Http
 
                 if (body != null)
                 {
-                    request.ContentLength = (long)body.Length;
+                    request.ContentLength = body.Length;
                     using (Stream stream = request.GetRequestStream())
                         stream.Write(body, 0, body.Length);
                 }

@@ -139,9 +139,7 @@ namespace App.Updater
                 currentFileBytes = progress.TotalBytesToReceive;
 
                 // Update the progress bar for all downloads
-                float tempf;
-                tempf = (float)(downloadedBytes + progress.BytesReceived) / (float)totalBytes;
-                totalProgressBar.Value = System.Convert.ToInt32(tempf * 100);
+                totalProgressBar.Value = System.Convert.ToInt32((float)(downloadedBytes + progress.BytesReceived) / totalBytes * 100);
                 // Update the progress bar for the single download only
                 fileProgressBar.Value = progress.ProgressPercentage;
             };
